@@ -1,0 +1,53 @@
+namespace Tellera.Core
+{
+    using System;
+    using log4net;
+    using log4net.Config;
+    using log4net.spi;
+
+    #region Logger adapter class
+    /// <summary>
+    /// Adapts an ILog so each exception overload writes the message, the exception message and the
+    /// stack trace as three separate entries at the same level.
+    /// </summary>
+    public class TelleraLogger : ILog, ILoggerWrapper
+    {
+        private ILog _underlyingLog;
+
+        public TelleraLogger( ILog underlyingLog ) { _underlyingLog = underlyingLog; }
+
+        /// <summary>
+        /// t must not be null; its Message and StackTrace are read unconditionally.
+        /// </summary>
+        public void Info( object message, Exception t ){ _underlyingLog.Info( message ); _underlyingLog.Info( t.Message ); _underlyingLog.Info( t.StackTrace ); }
+        /// <summary>
+        /// The one-argument overloads are explicit interface members, reachable only through an
+        /// ILog reference.
+        /// </summary>
+        void ILog.Info( object message ){ _underlyingLog.Info( message ); }
+        public void Debug( object message, Exception t ){ _underlyingLog.Debug( message ); _underlyingLog.Debug( t.Message ); _underlyingLog.Debug( t.StackTrace ); }
+        void ILog.Debug( object message ){ _underlyingLog.Debug( message ); }
+
+        public bool IsErrorEnabled{ get { return _underlyingLog.IsErrorEnabled; } }
+        public bool IsFatalEnabled{ get { return _underlyingLog.IsFatalEnabled; } }
+        public bool IsWarnEnabled{ get { return _underlyingLog.IsWarnEnabled; } }
+
+        public void Warn( object message, Exception t ){ _underlyingLog.Warn( message ); _underlyingLog.Warn( t.Message ); _underlyingLog.Warn( t.StackTrace ); }
+        void ILog.Warn( object message ){ _underlyingLog.Warn( message ); }
+        
+        public bool IsInfoEnabled{ get { return _underlyingLog.IsInfoEnabled; } }
+        public bool IsDebugEnabled{ get { return _underlyingLog.IsDebugEnabled; } }
+
+        public void Fatal( object message, Exception t ){ _underlyingLog.Fatal( message ); _underlyingLog.Fatal( t.Message ); _underlyingLog.Fatal( t.StackTrace ); }
+        void ILog.Fatal( object message ){ _underlyingLog.Fatal( message ); }
+
+        public void Error( object message, Exception t ){ _underlyingLog.Error( message ); _underlyingLog.Error( t.Message ); _underlyingLog.Error( t.StackTrace ); }
+        void ILog.Error( object message ){ _underlyingLog.Error( message ); }
+
+        /// <summary>
+        /// Returns null, so callers cannot reach the wrapped log4net logger through this wrapper.
+        /// </summary>
+        public log4net.spi.ILogger Logger { get { return null; } }
+    }
+    #endregion
+}
