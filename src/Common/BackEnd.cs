@@ -12,7 +12,6 @@ using System.Runtime.Remoting.Channels.Tcp;
 using log4net;
 using log4net.Config;
 using Tellera.Core;
-using Tellera.Core.Sql;
 using Tellera.Common.Hierarchy;
 
 namespace Tellera.Common

@@ -5,7 +5,7 @@ namespace Tellera.Core
     using System.Reflection;
     using log4net;
     using log4net.Config;
-    using log4net.spi;
+    using log4net.Core;
 
     /// <summary>
     /// Adapts the ILog interface to something easier to use, looks at the caller to
@@ -46,11 +46,36 @@ namespace Tellera.Core
         public void Fatal(object message )   { _logger.Fatal( message ); }
         public void Error(object message, Exception t )   { _logger.Error( message, t); }
         public void Error(object message )   { _logger.Error( message ); }
+        public void DebugFormat(string format, params object[] args )   { _logger.DebugFormat( format, args ); }
+        public void DebugFormat(string format, object arg0 )   { _logger.DebugFormat( format, arg0 ); }
+        public void DebugFormat(string format, object arg0, object arg1 )   { _logger.DebugFormat( format, arg0, arg1 ); }
+        public void DebugFormat(string format, object arg0, object arg1, object arg2 )   { _logger.DebugFormat( format, arg0, arg1, arg2 ); }
+        public void DebugFormat(IFormatProvider provider, string format, params object[] args )   { _logger.DebugFormat( provider, format, args ); }
+        public void InfoFormat(string format, params object[] args )   { _logger.InfoFormat( format, args ); }
+        public void InfoFormat(string format, object arg0 )   { _logger.InfoFormat( format, arg0 ); }
+        public void InfoFormat(string format, object arg0, object arg1 )   { _logger.InfoFormat( format, arg0, arg1 ); }
+        public void InfoFormat(string format, object arg0, object arg1, object arg2 )   { _logger.InfoFormat( format, arg0, arg1, arg2 ); }
+        public void InfoFormat(IFormatProvider provider, string format, params object[] args )   { _logger.InfoFormat( provider, format, args ); }
+        public void WarnFormat(string format, params object[] args )   { _logger.WarnFormat( format, args ); }
+        public void WarnFormat(string format, object arg0 )   { _logger.WarnFormat( format, arg0 ); }
+        public void WarnFormat(string format, object arg0, object arg1 )   { _logger.WarnFormat( format, arg0, arg1 ); }
+        public void WarnFormat(string format, object arg0, object arg1, object arg2 )   { _logger.WarnFormat( format, arg0, arg1, arg2 ); }
+        public void WarnFormat(IFormatProvider provider, string format, params object[] args )   { _logger.WarnFormat( provider, format, args ); }
+        public void ErrorFormat(string format, params object[] args )   { _logger.ErrorFormat( format, args ); }
+        public void ErrorFormat(string format, object arg0 )   { _logger.ErrorFormat( format, arg0 ); }
+        public void ErrorFormat(string format, object arg0, object arg1 )   { _logger.ErrorFormat( format, arg0, arg1 ); }
+        public void ErrorFormat(string format, object arg0, object arg1, object arg2 )   { _logger.ErrorFormat( format, arg0, arg1, arg2 ); }
+        public void ErrorFormat(IFormatProvider provider, string format, params object[] args )   { _logger.ErrorFormat( provider, format, args ); }
+        public void FatalFormat(string format, params object[] args )   { _logger.FatalFormat( format, args ); }
+        public void FatalFormat(string format, object arg0 )   { _logger.FatalFormat( format, arg0 ); }
+        public void FatalFormat(string format, object arg0, object arg1 )   { _logger.FatalFormat( format, arg0, arg1 ); }
+        public void FatalFormat(string format, object arg0, object arg1, object arg2 )   { _logger.FatalFormat( format, arg0, arg1, arg2 ); }
+        public void FatalFormat(IFormatProvider provider, string format, params object[] args )   { _logger.FatalFormat( provider, format, args ); }
 
         /// <summary>
         /// Cast throws if the ILog from LogManager does not also implement ILoggerWrapper.
         /// </summary>
-        public log4net.spi.ILogger Logger { get { return ((ILoggerWrapper)_logger).Logger; } }
+        public log4net.Core.ILogger Logger { get { return ((ILoggerWrapper)_logger).Logger; } }
         #endregion
         #region DATA MEMBERS
         private ILog _logger;

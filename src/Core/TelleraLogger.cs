@@ -3,7 +3,7 @@ namespace Tellera.Core
     using System;
     using log4net;
     using log4net.Config;
-    using log4net.spi;
+    using log4net.Core;
 
     #region Logger adapter class
     /// <summary>
@@ -44,10 +44,36 @@ namespace Tellera.Core
         public void Error( object message, Exception t ){ _underlyingLog.Error( message ); _underlyingLog.Error( t.Message ); _underlyingLog.Error( t.StackTrace ); }
         void ILog.Error( object message ){ _underlyingLog.Error( message ); }
 
+        public void DebugFormat( string format, params object[] args ){ _underlyingLog.DebugFormat( format, args ); }
+        public void DebugFormat( string format, object arg0 ){ _underlyingLog.DebugFormat( format, arg0 ); }
+        public void DebugFormat( string format, object arg0, object arg1 ){ _underlyingLog.DebugFormat( format, arg0, arg1 ); }
+        public void DebugFormat( string format, object arg0, object arg1, object arg2 ){ _underlyingLog.DebugFormat( format, arg0, arg1, arg2 ); }
+        public void DebugFormat( IFormatProvider provider, string format, params object[] args ){ _underlyingLog.DebugFormat( provider, format, args ); }
+        public void InfoFormat( string format, params object[] args ){ _underlyingLog.InfoFormat( format, args ); }
+        public void InfoFormat( string format, object arg0 ){ _underlyingLog.InfoFormat( format, arg0 ); }
+        public void InfoFormat( string format, object arg0, object arg1 ){ _underlyingLog.InfoFormat( format, arg0, arg1 ); }
+        public void InfoFormat( string format, object arg0, object arg1, object arg2 ){ _underlyingLog.InfoFormat( format, arg0, arg1, arg2 ); }
+        public void InfoFormat( IFormatProvider provider, string format, params object[] args ){ _underlyingLog.InfoFormat( provider, format, args ); }
+        public void WarnFormat( string format, params object[] args ){ _underlyingLog.WarnFormat( format, args ); }
+        public void WarnFormat( string format, object arg0 ){ _underlyingLog.WarnFormat( format, arg0 ); }
+        public void WarnFormat( string format, object arg0, object arg1 ){ _underlyingLog.WarnFormat( format, arg0, arg1 ); }
+        public void WarnFormat( string format, object arg0, object arg1, object arg2 ){ _underlyingLog.WarnFormat( format, arg0, arg1, arg2 ); }
+        public void WarnFormat( IFormatProvider provider, string format, params object[] args ){ _underlyingLog.WarnFormat( provider, format, args ); }
+        public void ErrorFormat( string format, params object[] args ){ _underlyingLog.ErrorFormat( format, args ); }
+        public void ErrorFormat( string format, object arg0 ){ _underlyingLog.ErrorFormat( format, arg0 ); }
+        public void ErrorFormat( string format, object arg0, object arg1 ){ _underlyingLog.ErrorFormat( format, arg0, arg1 ); }
+        public void ErrorFormat( string format, object arg0, object arg1, object arg2 ){ _underlyingLog.ErrorFormat( format, arg0, arg1, arg2 ); }
+        public void ErrorFormat( IFormatProvider provider, string format, params object[] args ){ _underlyingLog.ErrorFormat( provider, format, args ); }
+        public void FatalFormat( string format, params object[] args ){ _underlyingLog.FatalFormat( format, args ); }
+        public void FatalFormat( string format, object arg0 ){ _underlyingLog.FatalFormat( format, arg0 ); }
+        public void FatalFormat( string format, object arg0, object arg1 ){ _underlyingLog.FatalFormat( format, arg0, arg1 ); }
+        public void FatalFormat( string format, object arg0, object arg1, object arg2 ){ _underlyingLog.FatalFormat( format, arg0, arg1, arg2 ); }
+        public void FatalFormat( IFormatProvider provider, string format, params object[] args ){ _underlyingLog.FatalFormat( provider, format, args ); }
+
         /// <summary>
         /// Returns null, so callers cannot reach the wrapped log4net logger through this wrapper.
         /// </summary>
-        public log4net.spi.ILogger Logger { get { return null; } }
+        public log4net.Core.ILogger Logger { get { return null; } }
     }
     #endregion
 }
