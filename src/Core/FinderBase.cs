@@ -179,10 +179,8 @@ namespace Tellera.Core
 			}
 			else
 			{
-				// The count and list logged here belong to the last list examined, which can
-				// differ from the merged result.
 				if (Log.IsDebugEnabled)
-					Log.Debug("[Finder: " + this.Name + "] Found " + objectList.Count + " objects for key " + findKey + " [Object: " + objectList.ToString() + "]");
+					Log.Debug("[Finder: " + this.Name + "] Found " + instances.Count + " objects for key " + findKey + " [Object: " + instances.ToString() + "]");
 
 				object[] o_array = new object[instances.Count];
 				instances.CopyTo(o_array, 0);

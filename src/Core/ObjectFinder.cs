@@ -50,7 +50,7 @@ namespace Tellera.Core
 				// Each finder gets its own watcher so edits to its config file reload only that
 				// finder.
 				FileWatcher localConfigWatcher = new FileWatcher();
-				localConfigWatcher.Filter = reference;
+				localConfigWatcher.Path = reference;
 				localConfigWatcher.Callback = new WatcherChangedEventHandler(finder.ConfigurationUpdated);
 				localConfigWatcher.Start();
 				// Adding a second row with the same finder type throws, because Hashtable.Add

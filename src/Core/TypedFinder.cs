@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Xml;
 
 namespace Tellera.Core
@@ -7,6 +8,7 @@ namespace Tellera.Core
 	{
 		private Type finderType = null;
 		private XmlNode currentConfig = null;
+		private Hashtable registeredInstances = new Hashtable();
 
 		public TypedFinder(string finderType, XmlNode config)
 		{
@@ -72,6 +74,7 @@ namespace Tellera.Core
 				for (int i = 0; i < c; i++)
 					keys[i] = XmlConfiguration.GetAttribute(row.ChildNodes[i], "type");
 				RegisterObject(instance, keys);
+				registeredInstances[row] = instance;
 			}
 			// Kept so the next reload can unregister what this config registered.
 			currentConfig = config;
@@ -86,10 +89,9 @@ namespace Tellera.Core
 				if (row.NodeType != XmlNodeType.Element)
 					continue;
 
-				string type = XmlConfiguration.GetAttribute(row, "type");
-				// A fresh instance is created here, and removal matches by Equals, so objects only
-				// unregister if their type compares equal across instances.
-				object instance = CreateInstance(type);
+				// The instance that this row registered is the one removed.
+				object instance = registeredInstances[row];
+				registeredInstances.Remove(row);
 				int c = row.ChildNodes.Count;
 				string[] keys = new String[c];
 				for (int i = 0; i < c; i++)

@@ -16,10 +16,28 @@ namespace Tellera.Core
 			get { return instance; }
 		}
 
-		public void Start() {}
-		public void Stop() {}
+		public void Start()
+		{
+			foreach (IWatcher watcher in watchersList)
+				watcher.Start();
+		}
 
-		public void AddWatcher(System.Type watcherType, WatcherChangedEventHandler callback) {}
+		public void Stop()
+		{
+			foreach (IWatcher watcher in watchersList)
+				watcher.Stop();
+		}
+
+		/// <summary>
+		/// Creates a watcher of the given IWatcher type that calls back on changes, and keeps it
+		/// for Start and Stop.
+		/// </summary>
+		public void AddWatcher(System.Type watcherType, WatcherChangedEventHandler callback)
+		{
+			IWatcher watcher = (IWatcher)Activator.CreateInstance(watcherType);
+			watcher.Callback = callback;
+			watchersList.Add(watcher);
+		}
 
 		/// <summary>
 		/// Returns true only if the file can be opened for reading with no sharing, so any other
