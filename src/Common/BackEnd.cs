@@ -54,7 +54,7 @@ namespace Tellera.Common
 			/// <returns></returns>
 			public static string MapPath(string path)
 			{
-				string mappedPath = System.AppDomain.CurrentDomain.BaseDirectory;
+				string mappedPath = System.AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/','\\');
 				if (mappedPath.Substring(mappedPath.Length - 3).Equals("bin"))
 					mappedPath = mappedPath.Substring(0,mappedPath.Length - 3);
 				

@@ -112,7 +112,7 @@ namespace Tellera.Core
         static public ILog MakeLogger()
         {
             MethodBase caller = PreviousConstructor;
-            if( caller == null ) caller = GetPreviousMethod( 1 );
+            if( caller == null ) caller = GetPreviousMethod( 0 );
             if( caller != null ) return LogManager.GetLogger( caller.DeclaringType );
             else return LogManager.GetLogger( "BROKEN LOGGER" );
         }

@@ -47,7 +47,7 @@ namespace Tellera.Core
 				// Takes the first 36 characters, the length of a Guid's default "D" text form.
 				// Shorter input throws, the empty catch swallows it, and the method returns null.
 				first = objectGuid.Substring(0, Guid.Empty.ToString().Length);
-				suffix = objectGuid.Replace(first, "");
+				suffix = objectGuid.Substring(first.Length);
 				// A "::" right after the first Guid marks an owner-linked key: the first Guid is
 				// the owner, and the rest is parsed again as the inner key.
 				if (suffix.Length >= 2 && suffix.Substring(0, 2) == "::")
@@ -55,7 +55,7 @@ namespace Tellera.Core
 					ownerGuid = first;
 					suffix = suffix.Substring(2);
 					first = suffix.Substring(0, Guid.Empty.ToString().Length);
-					suffix = suffix.Replace(first, "");
+					suffix = suffix.Substring(first.Length);
 				}
 				if (ownerGuid != "")
 					modelKey = new DualKey(CreateModelKeyFromString(first + suffix), new Guid(ownerGuid));

@@ -71,9 +71,9 @@ namespace Tellera.Core
         public void FatalFormat( IFormatProvider provider, string format, params object[] args ){ _underlyingLog.FatalFormat( provider, format, args ); }
 
         /// <summary>
-        /// Returns null, so callers cannot reach the wrapped log4net logger through this wrapper.
+        /// The wrapped log4net logger.
         /// </summary>
-        public log4net.Core.ILogger Logger { get { return null; } }
+        public log4net.Core.ILogger Logger { get { return ((ILoggerWrapper)_underlyingLog).Logger; } }
     }
     #endregion
 }
