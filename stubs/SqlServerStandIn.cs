@@ -384,8 +384,6 @@ namespace Tellera.Stubs
 						types[i] = typeof(Guid);
 					else if(declared.StartsWith("int"))
 						types[i] = typeof(int);
-					else if(declared == "float" || declared == "real")
-						types[i] = typeof(double);
 					else if(declared == "")
 						types[i] = ValueType(rows, i);
 					else
@@ -400,8 +398,6 @@ namespace Tellera.Stubs
 				{
 					if(row[column] is long || row[column] is int)
 						return typeof(int);
-					if(row[column] is double)
-						return typeof(double);
 				}
 				return typeof(string);
 			}
@@ -417,8 +413,6 @@ namespace Tellera.Stubs
 						Bytes(new byte[] { 0x24, 16 });
 					else if(types[i] == typeof(int))
 						Bytes(new byte[] { 0x26, 4 });
-					else if(types[i] == typeof(double))
-						Bytes(new byte[] { 0x6D, 8 });
 					else
 						Bytes(new byte[] { 0xE7, 0x40, 0x1F, 0x09, 0x04, 0xD0, 0x00, 0x34 });
 					BVarChar(names[i]);
@@ -453,15 +447,10 @@ namespace Tellera.Stubs
 					Byte(16);
 					Bytes(((Guid)value).ToByteArray());
 				}
-				else if(type == typeof(int))
+				else
 				{
 					Byte(4);
 					Bytes(BitConverter.GetBytes(Convert.ToInt32(value)));
-				}
-				else
-				{
-					Byte(8);
-					Bytes(BitConverter.GetBytes(Convert.ToDouble(value)));
 				}
 			}
 		}
