@@ -10,6 +10,7 @@ namespace Tellera.Tests
 	{
 		const string Net = "10000000-0000-0000-0000-000000000001";
 		const string North = "20000000-0000-0000-0000-000000000001";
+		const string South = "20000000-0000-0000-0000-000000000002";
 		const string Encoder = "30000000-0000-0000-0000-000000000001";
 		const string Decoder = "30000000-0000-0000-0000-000000000002";
 
@@ -83,6 +84,15 @@ namespace Tellera.Tests
 			Assert.Equal("Encoder A", card.Attributes["name"].Value);
 			Assert.Equal("8000", card.Attributes["bitrate"].Value);
 			Assert.Equal("MPEG-2", card.Attributes["format"].Value);
+
+			string bare = Guid.NewGuid().ToString();
+			BackEnd.Execute("insert into [card] values ('" + bare + "', 'Bare Card', '" + South + "', 'decoder', null)");
+			card = BackEnd.GetItem("card", bare).SelectSingleNode("root/card");
+			Assert.Equal("Bare Card", card.Attributes["name"].Value);
+			Assert.Equal("decoder", card.Attributes["classname"].Value);
+			Assert.Equal(South, card.Attributes["site_id"].Value, true);
+			Assert.Null(card.Attributes["outputs"]);
+			Assert.NotNull(BackEnd.GetDetails("", "view", "card", bare).SelectSingleNode("root/card/children"));
 		}
 
 		[Fact]
@@ -97,6 +107,10 @@ namespace Tellera.Tests
 			XmlDocument fresh = BackEnd.GetDetails("", "new", "site", Net);
 			Assert.Equal("New Site", fresh.SelectSingleNode("root/site/@name").Value);
 			Assert.Null(fresh.SelectSingleNode("//children"));
+			XmlDocument card = BackEnd.GetDetails("", "new", "card", "");
+			Assert.Equal("new", card.SelectSingleNode("root/@action").Value);
+			Assert.Equal("<card name=\"New Card\" />", card.SelectSingleNode("root/card").OuterXml);
+			Assert.NotEmpty(card.SelectNodes("root/anchors/a"));
 
 			Assert.NotNull(BackEnd.GetDetails("tree", "view", "site", North).SelectSingleNode("tree/site/children"));
 			Assert.Null(BackEnd.GetDetails("tree", "view", "card", Encoder).SelectSingleNode("//children"));

@@ -202,7 +202,7 @@ namespace Tellera.Common
 			{
 				case "card":
 				{
-					CreateDataFromHierarchy(xml, type, id, "");
+					CreateDataFromHierarchy(xml, type, id, context);
 					string classname=XmlAttributeConverter.ToString(xml.Select("//card"), "classname","none");
 					XmlSqlDocument dataxml = new XmlSqlDocument(NewSqlCommand(
 						"select * from [card-"+SqlName(classname)+"] where id='"+SqlText(id)+"' for xml raw"));

@@ -67,8 +67,13 @@ namespace Tellera.Common
 			_current = _current.ParentNode;
 		}
 
+		/// <summary>
+		/// Copies the node's attributes onto the current node; a null node copies nothing.
+		/// </summary>
 		public void ImportAttributes(XmlNode node)
 		{
+			if(node == null)
+				return;
 			foreach(XmlAttribute attribute in node.Attributes)
 				AddAttribute(attribute.Name, attribute.Value);
 		}
