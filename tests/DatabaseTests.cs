@@ -1,6 +1,8 @@
 using System;
 using System.Data;
 using System.Data.SqlClient;
+using System.Linq;
+using System.Net.NetworkInformation;
 using System.Xml;
 using log4net;
 using log4net.Appender;
@@ -82,7 +84,10 @@ namespace Tellera.Tests
 			BackEnd.ExecuteLog("create table [logged] (message nvarchar(50))");
 			BackEnd.ExecuteLog("insert into [logged] values ('started')");
 
+			int open = ClientConnections();
 			Assert.Equal("started", BackEnd.GetLogTable("select * from [logged]").Rows[0]["message"]);
+			BackEnd.GetLogTable("select * from [logged]");
+			Assert.Equal(open, ClientConnections());
 			using(SqlConnection connection = BackEnd.GetLogDatabaseConnection())
 			{
 				connection.Open();
@@ -95,10 +100,12 @@ namespace Tellera.Tests
 		public void RecorderDatabaseIsItsOwn()
 		{
 			BackEnd.ExecuteRecorderSql("create table [recorded] (channel int)");
+			int open = ClientConnections();
 
 			Assert.True(BackEnd.ExecuteRecorderQuietly("insert into [recorded] values (7)"));
 			Assert.False(BackEnd.ExecuteRecorderQuietly("insert into [recorded] values (7, 8)"));
 			Assert.Equal(7, BackEnd.ExecuteRecorder("select channel from [recorded]"));
+			Assert.Equal(open, ClientConnections());
 			Assert.False(BackEnd.ExecuteQuietly("select * from [recorded]"));
 		}
 
@@ -123,6 +130,15 @@ namespace Tellera.Tests
 				BackEnd.databaseIsSafeChecker = null;
 			}
 			Assert.Equal(1, BackEnd.Execute("select count(*) from [guarded]"));
+		}
+
+		/// <summary>
+		/// The open connections from this process to the SQL Server stand-in.
+		/// </summary>
+		private static int ClientConnections()
+		{
+			return IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections()
+				.Count(c => c.RemoteEndPoint.Port == 14330 && c.State == TcpState.Established);
 		}
 	}
 }

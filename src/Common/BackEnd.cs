@@ -526,13 +526,27 @@ namespace Tellera.Common
 		{
 			SqlCommand thisCommand = NewSqlCommand(statement);
 			thisCommand.Connection.Open();
-			thisCommand.ExecuteNonQuery();
-			thisCommand.Connection.Close();
+			try
+			{
+				thisCommand.ExecuteNonQuery();
+			}
+			finally
+			{
+				thisCommand.Connection.Close();
+			}
 		}
 
 		public static void ExecuteRecorderSql(string statement)
 		{ 
-			newRecorderSqlCommand(statement).ExecuteNonQuery(); 
+			SqlCommand thisCommand = newRecorderSqlCommand(statement);
+			try
+			{
+				thisCommand.ExecuteNonQuery();
+			}
+			finally
+			{
+				thisCommand.Connection.Close();
+			}
 		}
 
 		public static bool ExecuteQuietly(string statement)
@@ -541,8 +555,14 @@ namespace Tellera.Common
 			{
 				SqlCommand thisCommand = NewSqlCommand(statement);
 				thisCommand.Connection.Open();
-				thisCommand.ExecuteNonQuery();
-				thisCommand.Connection.Close();
+				try
+				{
+					thisCommand.ExecuteNonQuery();
+				}
+				finally
+				{
+					thisCommand.Connection.Close();
+				}
 				return true;
 			}
 			catch (Exception e)
@@ -553,14 +573,30 @@ namespace Tellera.Common
 		}
 		public static object ExecuteRecorder(string statement)
 		{
-			return newRecorderSqlCommand(statement).ExecuteScalar();
+			SqlCommand thisCommand = newRecorderSqlCommand(statement);
+			try
+			{
+				return thisCommand.ExecuteScalar();
+			}
+			finally
+			{
+				thisCommand.Connection.Close();
+			}
 		}
 
 		public static bool ExecuteRecorderQuietly(string statement)
 		{
 			try
 			{
-				newRecorderSqlCommand(statement).ExecuteNonQuery();
+				SqlCommand thisCommand = newRecorderSqlCommand(statement);
+				try
+				{
+					thisCommand.ExecuteNonQuery();
+				}
+				finally
+				{
+					thisCommand.Connection.Close();
+				}
 				return true;
 			}
 			catch
@@ -573,9 +609,14 @@ namespace Tellera.Common
 		{
 			SqlCommand thisCommand = NewSqlCommand(statement);
 			thisCommand.Connection.Open();
-			object o = thisCommand.ExecuteScalar();
-			thisCommand.Connection.Close();
-			return o;
+			try
+			{
+				return thisCommand.ExecuteScalar();
+			}
+			finally
+			{
+				thisCommand.Connection.Close();
+			}
 		}
 
 		public static object ExecuteLog(string statement)
@@ -583,10 +624,14 @@ namespace Tellera.Common
 			SqlCommand thisCommand = newLogSqlCommand(statement);
 			if(thisCommand.Connection.State != ConnectionState.Open)
 				thisCommand.Connection.Open();
-			object o = thisCommand.ExecuteScalar();
-			thisCommand.Connection.Close();
-
-			return o;
+			try
+			{
+				return thisCommand.ExecuteScalar();
+			}
+			finally
+			{
+				thisCommand.Connection.Close();
+			}
 		}
 
 		private static int queryNumbers=0;
@@ -612,7 +657,14 @@ namespace Tellera.Common
 			
 			SqlDataAdapter da = new SqlDataAdapter(myCommand);
 			DataSet ds = new DataSet();
-			da.Fill(ds);
+			try
+			{
+				da.Fill(ds);
+			}
+			finally
+			{
+				thisConnection.Close();
+			}
 			return ds.Tables[0];
 		}
 
@@ -747,8 +799,8 @@ namespace Tellera.Common
 		{
 			BinaryServerFormatterSinkProvider binaryServerSinkProvider =
 				new System.Runtime.Remoting.Channels.BinaryServerFormatterSinkProvider();
-			//Required since .NET 1.1
-			binaryServerSinkProvider.TypeFilterLevel =  TypeFilterLevel.Full;
+			//Deserialize only the types that remoting calls need, not any type a peer names
+			binaryServerSinkProvider.TypeFilterLevel =  TypeFilterLevel.Low;
 			System.Collections.Hashtable chanProps = new System.Collections.Hashtable();
 			chanProps.Add("port", port);
 			TcpChannel channel =
