@@ -1,5 +1,6 @@
 using System;
 using System.Net;
+using System.Threading;
 using Tellera.Core;
 using Xunit;
 
@@ -58,12 +59,27 @@ namespace Tellera.Tests
 			Assert.Equal(first, ModelKey.BuildGuid(owner, (object)"any string", 1));
 			Assert.NotEqual(first, ModelKey.BuildGuid(owner, "String", 2));
 			Assert.NotEqual(first, ModelKey.BuildGuid(Guid.NewGuid(), "String", 1));
+
+			// Threads building the same keys at once get one Guid for each
+			Guid[][] built = { new Guid[10000], new Guid[10000] };
+			Thread[] threads = new Thread[built.Length];
+			for(int t = 0; t < threads.Length; t++)
+			{
+				Guid[] mine = built[t];
+				threads[t] = new Thread(() => { for(int i = 0; i < mine.Length; i++) mine[i] = ModelKey.BuildGuid(owner, "Thread", i); });
+			}
+			foreach(Thread thread in threads)
+				thread.Start();
+			foreach(Thread thread in threads)
+				thread.Join();
+			Assert.Equal(built[0], built[1]);
 		}
 
 		[Fact]
 		public void IPInterfaceDefaultsMaskByClassAndGateway()
 		{
 			Assert.Equal(IPAddress.Parse("255.0.0.0"), new IPInterface(IPAddress.Parse("10.1.2.3")).NetMask);
+			Assert.Equal(IPAddress.Parse("255.0.0.0"), new IPInterface(IPAddress.Parse("100.1.2.3")).NetMask);
 			Assert.Equal(IPAddress.Parse("255.255.0.0"), new IPInterface(IPAddress.Parse("172.16.0.1")).NetMask);
 			Assert.Equal(IPAddress.Parse("255.255.255.0"), new IPInterface(IPAddress.Parse("192.168.1.1")).NetMask);
 			Assert.Equal(IPAddress.Broadcast, new IPInterface(IPAddress.Parse("192.168.1.1")).DefaultGateway);

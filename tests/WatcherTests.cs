@@ -27,15 +27,24 @@ namespace Tellera.Tests
 		[Fact]
 		public void FileWatcherCallsBackWithTheWrittenFilesXml()
 		{
+			string file = Path.Combine(_folder, "watched.config");
 			FileWatcher watcher = new FileWatcher();
-			watcher.Path = Path.Combine(_folder, "watched.config");
+			watcher.Path = file;
 			watcher.Callback = new WatcherChangedEventHandler(Received);
 			watcher.Start();
 
 			File.WriteAllText(Path.Combine(_folder, "other.config"), "<other/>");
-			File.WriteAllText(Path.Combine(_folder, "watched.config"), "<settings a=\"1\" />");
+			File.WriteAllText(file, "<settings a=\"1\" />");
 
 			Assert.Equal("<settings a=\"1\" />", WaitForCallback());
+
+			// A save read while half written is passed over, and its end, within the second, is loaded
+			_received = null;
+			Thread.Sleep(1100);
+			File.WriteAllText(file, "<settings");
+			Thread.Sleep(700);
+			File.WriteAllText(file, "<settings a=\"2\" />");
+			Assert.Equal("<settings a=\"2\" />", WaitForCallback());
 			watcher.Stop();
 		}
 

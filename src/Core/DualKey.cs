@@ -45,7 +45,7 @@ namespace Tellera.Core
 				{
 					if(_parentKey==key._parentKey)
 						return 0;
-					else if(_parentKey.GetHashCode() < key._parentKey.GetHashCode())
+					else if(_parentKey==null || key._parentKey!=null && _parentKey.GetHashCode() < key._parentKey.GetHashCode())
 						return -1;
 					else
 						return 1;
@@ -64,7 +64,7 @@ namespace Tellera.Core
 
 		public override string ToString()
 		{
-			return base.ToString()+"::"+_parentKey.ToString();
+			return base.ToString()+"::"+_parentKey;
 		}
 	}
 }

@@ -58,19 +58,36 @@ namespace Tellera.Core
 			// wait until file is fully written
 			string dataFile = e.FullPath;
 			bool fileReady = false;
-			// Polls every 500 ms with no limit, so this handler never returns while the file stays
-			// unavailable.
+			int attempts = 0;
+			// Polls every 500 ms. A file that is gone, still unavailable after ten seconds, or that
+			// doesn't load (a malformed one) is given up without calling the callback, and its next
+			// change is handled even within the second.
 			while (!fileReady)
 			{
 				if (Watchers.Instance.IsFileAvailable(dataFile))
 				{
 					fileReady = true;
-					// A malformed file throws here, and the callback is not called.
-					d.Load(dataFile);
+					try
+					{
+						d.Load(dataFile);
+					}
+					catch (Exception ex)
+					{
+						if (Log.IsWarnEnabled) Log.Warn("Could not load '"+dataFile+"'", ex);
+						lastChangedEvent=0;
+						return;
+					}
 				}
 
 				if (!fileReady)
+				{
+					if (!File.Exists(dataFile) || ++attempts == 20)
+					{
+						lastChangedEvent=0;
+						return;
+					}
 					Thread.Sleep(500);
+				}
 			}
 
 			callback(d.DocumentElement);

@@ -19,9 +19,9 @@ namespace Tellera.Core
             // from its first byte.
             _ipAddress = ipAddress;
             // A missing mask is derived from the top two bits of the first octet and multiplied by
-            // 255.
+            // 255; the second bit counts only when the first is set.
             if( netMask == null )
-                _netMask = new IPAddress( ( 0x1 | ( 0x80 & ipAddress.GetAddressBytes()[0] )<< 1 | ( 0x40 & ipAddress.GetAddressBytes()[0] ) << 10 ) * 255 ); // ack!
+                _netMask = new IPAddress( ( 0x1 | ( 0x80 & ipAddress.GetAddressBytes()[0] )<< 1 | ( 0x40 & ipAddress.GetAddressBytes()[0] & ipAddress.GetAddressBytes()[0] >> 1 ) << 10 ) * 255 ); // ack!
             else
             _netMask = netMask;
             // A missing gateway is stored as the all-ones address rather than left null.

@@ -139,16 +139,15 @@ namespace Tellera.Core
                     {
                         if( node.NodeType == XmlNodeType.Element && node.Name.ToLower() == "server" )
                         {
-                            // A server without a type attribute makes type.Split throw below
-                            // unless a name is given.
+                            // A server without a type attribute is skipped.
                             string type = GetAttribute( node.Attributes, "type" );
                             string protocol = GetAttribute( node.Attributes, "protocol", "tcp" );
                             string host = GetAttribute( node.Attributes, "host", "localhost" );
                             ushort port = Convert.ToUInt16( GetAttribute( node.Attributes, "port", RemotingPort ) );
                             // Without a name the server is published under the text before the
                             // first comma, e.g. "Ns.Svc, Asm" gives "Ns.Svc".
-                            string name = GetAttribute( node.Attributes, "name", type.Split(',')[0] ); // hack the type if no name
-                            RemotingServer server = new RemotingServer( type, protocol, host, port, name );
+                            string name = GetAttribute( node.Attributes, "name", type == null ? null : type.Split(',')[0] ); // hack the type if no name
+                            RemotingServer server = type == null ? null : new RemotingServer( type, protocol, host, port, name );
                             if( Log.IsInfoEnabled ) Log.Info( "Read remote server configuration for type " + type + ", name " + name );
                             if( server != null )
                             {

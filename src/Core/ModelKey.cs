@@ -24,11 +24,14 @@ namespace Tellera.Core
 			// The map key joins owner, type name and index.ToString(), so indexes with equal text
 			// get the same Guid. A null index throws.
 			string key = owner + "::" + type + "::" + index.ToString();
-			if (_guidMap[key] is Guid)
-				return (Guid)_guidMap[key];
-			Guid result = Guid.NewGuid();
-			_guidMap[key] = result;
-			return result;
+			lock (_guidMap)
+			{
+				if (_guidMap[key] is Guid)
+					return (Guid)_guidMap[key];
+				Guid result = Guid.NewGuid();
+				_guidMap[key] = result;
+				return result;
+			}
 		}
 
 		public ModelKey()
