@@ -588,15 +588,7 @@ namespace Tellera.Common
 		{
 			try
 			{
-				SqlCommand thisCommand = newRecorderSqlCommand(statement);
-				try
-				{
-					thisCommand.ExecuteNonQuery();
-				}
-				finally
-				{
-					thisCommand.Connection.Close();
-				}
+				ExecuteRecorderSql(statement);
 				return true;
 			}
 			catch
