@@ -421,11 +421,11 @@ namespace Tellera.Common
 
 			XmlElement el = (XmlElement)doc.SelectSingleNode(
 				"//child [@type='"+type+"']");
-			XmlElement paren = (XmlElement)doc.SelectSingleNode(
+			XmlElement typeElement = (XmlElement)doc.SelectSingleNode(
 				"//hierarchy/* [@type='"+type+"']");
 
 			if(el == null)
-				el = paren;
+				el = typeElement;
 			if(el != null && el.Attributes["parent"] != null)
 				retval = el.Attributes["parent"].Value;
 
@@ -444,17 +444,17 @@ namespace Tellera.Common
 
 			XmlElement el = (XmlElement)doc.SelectSingleNode(
 				"//child [@type='"+type+"']");
-			XmlElement paren = (XmlElement)doc.SelectSingleNode(
+			XmlElement typeElement = (XmlElement)doc.SelectSingleNode(
 				"//hierarchy/* [@type='"+type+"']");
 
 
 
 			if(el == null)
-				return twoply; //paren type = twoply[0] = nothing
+				return twoply; //parent type = twoply[0] = nothing
 			
 			result = XmlAttributeConverter.ToString(el.ParentNode, "type", "");
 			string parentagecolumn = XmlAttributeConverter.ToString(el,"parent");
-			string table = XmlAttributeConverter.ToString(paren,"table");
+			string table = XmlAttributeConverter.ToString(typeElement,"table");
 			if(parentagecolumn == null)
 				parentagecolumn = result;
 			if(table == null)

@@ -143,11 +143,11 @@ namespace Tellera.Core
                 for( int i = 2; i < st.FrameCount; i++ )
                 {
                     //Use a loop to move up the stack properly
-                    MethodBase frameaddress = st.GetFrame( i ).GetMethod();
+                    MethodBase frameMethod = st.GetFrame( i ).GetMethod();
 
                     //for each parent method in the stack, record the latest constructor
-                    if( frameaddress.IsConstructor || frameaddress.Name == ".cctor")
-                        bestconstructor = frameaddress;
+                    if( frameMethod.IsConstructor || frameMethod.Name == ".cctor")
+                        bestconstructor = frameMethod;
                     else
                         break;
                 }

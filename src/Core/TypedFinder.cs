@@ -58,11 +58,11 @@ namespace Tellera.Core
 				{
 					if (Log.IsWarnEnabled)
 					{
-						string fooType = "<undefined>";
+						string instanceType = "<undefined>";
 						if (instance != null)
-							fooType = instance.GetType().ToString();
+							instanceType = instance.GetType().ToString();
 						Log.Warn("Instance created from configuration is not of the type associated with this finder " +
-							"[Finder type " + finderType.ToString() + ", instance type " + fooType +
+							"[Finder type " + finderType.ToString() + ", instance type " + instanceType +
 							" for finder " + this.Name + "]");
 					}
 					continue;

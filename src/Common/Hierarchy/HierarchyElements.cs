@@ -18,7 +18,7 @@ namespace Tellera.Common.Hierarchy
         /// elements declared later in the file.
         /// </summary>
         internal abstract void Parse( Hierarchy top ); 
-        protected static string ReadStringAttribute( XmlNode node, string atttributeName ) { return ReadStringAttribute( node, atttributeName, null ); }
+        protected static string ReadStringAttribute( XmlNode node, string attributeName ) { return ReadStringAttribute( node, attributeName, null ); }
         /// <summary>
         /// Returns valueIfNull both when the node carries no attribute collection at all
         /// (non-element nodes) and when the named attribute is absent; an empty attribute value is
