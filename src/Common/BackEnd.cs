@@ -106,8 +106,8 @@ namespace Tellera.Common
 			bool result = true;
 			try
 			{
-				ExecuteSql(((XmlNode)xml.TransformToDoc(MapResource("xslt\\Sql"+name+".xsl"), args)
-					.DocumentElement).InnerXml);
+				ExecuteSql(xml.TransformToDoc(MapResource("xslt\\Sql"+name+".xsl"), args)
+					.DocumentElement.InnerXml);
 			}
 			catch (Exception e)
 			{
@@ -166,7 +166,7 @@ namespace Tellera.Common
 					xml.AddHeadElement("pathElement");
 					xml.AddAttribute("type", parent[0]);
 					xml.AddAttribute("id", parent[1]);
-					xml.AddAttribute("name", ((XmlNode)GetItem(parent[0], parent[1]).SelectSingleNode("/*/*").Attributes["name"]).Value);
+					xml.AddAttribute("name", GetItem(parent[0], parent[1]).SelectSingleNode("/*/*").Attributes["name"].Value);
 					xml.EndElement();
 					parent=GetParent(parent[0], parent[1]);
 				}
@@ -414,10 +414,9 @@ namespace Tellera.Common
 
 		public static string GetParentType(string type)
 		{
-			string result = type;
 			string retval = null;
 
-			XmlDocument doc = (XmlDocument)Hierarchy;
+			XmlDocument doc = Hierarchy;
 
 			XmlElement el = (XmlElement)doc.SelectSingleNode(
 				"//child [@type='"+type+"']");
@@ -440,7 +439,7 @@ namespace Tellera.Common
 			twoply[0]="";
 			twoply[1]=id;
 
-			XmlDocument doc = (XmlDocument)Hierarchy;
+			XmlDocument doc = Hierarchy;
 
 			XmlElement el = (XmlElement)doc.SelectSingleNode(
 				"//child [@type='"+type+"']");
@@ -797,7 +796,7 @@ namespace Tellera.Common
 			chanProps.Add("port", port);
 			TcpChannel channel =
 				new TcpChannel(
-					(System.Collections.IDictionary) chanProps,
+					chanProps,
 					null,
 					binaryServerSinkProvider);
 			IChannel[] channels = ChannelServices.RegisteredChannels;

@@ -105,8 +105,7 @@ namespace Tellera.Core
 			if (Log.IsDebugEnabled)
 				Log.Debug("[Finder: " + this.Name + "] Finding object for key " + findKey);
 
-			IList instances = null;
-			instances = ObjectMap[findKey] as IList;
+			IList instances = ObjectMap[findKey] as IList;
 			if (instances == null || instances.Count == 0)
 			{
 				// The exact key is tried first; wildcards are consulted only when it has no

@@ -90,11 +90,7 @@ namespace Tellera.Core
 			if (finder == null)
 				return null;
 
-			object o = finder.Find(findKey);
-			if (o == null)
-				return null;
-
-			return o;
+			return finder.Find(findKey);
 		}
 
 		public object[] FindObjects(Type finderType, string findKey)
@@ -103,8 +99,7 @@ namespace Tellera.Core
 			if (finder == null)
 				return null;
 
-			object[] objects = finder.FindObjects(findKey);
-			return objects;
+			return finder.FindObjects(findKey);
 		}
 
 		public void RegisterObject(Type finderType, object instance, string[] keys)

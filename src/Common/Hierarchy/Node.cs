@@ -39,12 +39,12 @@ namespace Tellera.Common.Hierarchy
 					case "child":
 						// Keys are lowercased so lookups by type ignore case; a second entry of
 						// the same type makes Hashtable.Add throw and aborts construction.
-						this._children.Add(((XmlNode)child.Attributes["type"]).Value.ToLower(),
+						this._children.Add(child.Attributes["type"].Value.ToLower(),
 										   new Child(child));
 						break;
 
 					case "member":
-						this._members.Add(((XmlNode)child.Attributes["type"]).Value.ToLower(),
+						this._members.Add(child.Attributes["type"].Value.ToLower(),
 										  new Member(child));
 						break;
 				}
