@@ -348,7 +348,7 @@ namespace Tellera.Common
 				itemdoc = GetItem(nodetype, nodedata);
 			xml.ImportChild(itemdoc.SelectSingleNode("root/*"), true,true);
 
-			if(nodedata!="11111111-1111-1111-1111-111111111111" && action != "new")
+			if(nodedata!=Template.Id && action != "new")
 			{
 				//Number of Children - but for a tree item check whether it is a leaf
 				if(context!="tree" || !XmlAttributeConverter.ToBoolean(elementNode,"treeleaf"))

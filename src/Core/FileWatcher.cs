@@ -48,7 +48,7 @@ namespace Tellera.Core
 
 			// 10,000,000 ticks of 100 ns each make one second, so any event within a second of the
 			// last handled one is dropped, whatever file it names.
-			if (lastChangedEvent > now-10000000L) return;
+			if (lastChangedEvent > now-TimeSpan.TicksPerSecond) return;
 			// The stamp is taken before the wait and load, so time spent waiting counts toward the
 			// one-second window.
 			lastChangedEvent=now;
